@@ -73,10 +73,12 @@ namespace TPS929120
         byte[] channelarray = new byte[12];
 
         /// <summary>
-        /// Receive buffer: ReceivedHandler writes it on the serial thread and readdata reads it on
-        /// the UI thread.
+        /// Receive buffer: ReceivedHandler appends to it at receivecount on the serial thread, and
+        /// readdata clears it before each request and reads it on the UI thread. Both hold its lock
+        /// while they change receivecount.
         /// </summary>
         byte[] receivetps2 = new byte[300];
+        int receivecount = 0;
 
         byte[] temparray2 = new byte[4];
         byte[] forcrc2 = new byte[2];
@@ -255,15 +257,15 @@ namespace TPS929120
 
         /// <summary>
         /// The device address is clamped to 0–15, so it fits in bits 0–3 and OR-ing 0x80 in
-        /// datatosend leaves it intact. Example: "20" becomes 15. The text must parse as a byte
-        /// (0–255), or Convert.ToByte throws.
+        /// datatosend leaves it intact. Example: "20" becomes 15. Text that isn't a whole number of
+        /// 0 or more keeps the previous address.
         /// </summary>
         private void tpsadres(object sender, TextChangedEventArgs e)
         {
             string value = tpsadr.Text;
             if (value == "")
                 value = "0";
-            byte intval = Convert.ToByte(value);
+            int intval = int.TryParse(value, out int parsed) && parsed >= 0 ? parsed : adres1;
             if (intval > 15)
             {
                 intval = 15;
@@ -271,7 +273,7 @@ namespace TPS929120
 
             // adres1 is read at send time. The box is disabled while connected, so the address
             // stays fixed for the whole connection.
-            adres1 = intval;
+            adres1 = (byte)intval;
 
             value = Convert.ToString(intval);
             tpsadr.Text = value;
@@ -294,7 +296,6 @@ namespace TPS929120
                 if (flaga1 == 0)
                 {
                     mojlabel.Visibility = Visibility.Hidden;
-                    wska.Fill = new SolidColorBrush(Color.FromRgb(0, 255, 0));
                     _serialPort = new SerialPort();
                     _serialPort.PortName = nserial.Text;
                     _serialPort.BaudRate = Convert.ToInt32(sserial.Text);
@@ -302,7 +303,17 @@ namespace TPS929120
                     _serialPort.DataBits = 8;
                     // The handler is attached before Open so that no early bytes are missed.
                     _serialPort.DataReceived += new SerialDataReceivedEventHandler(ReceivedHandler);
-                    _serialPort.Open();
+                    // A port that is in use or gone leaves the link closed and the indicator red.
+                    try
+                    {
+                        _serialPort.Open();
+                    }
+                    catch (Exception ex) when (ex is UnauthorizedAccessException || ex is System.IO.IOException)
+                    {
+                        MessageBox.Show(ex.Message);
+                        return;
+                    }
+                    wska.Fill = new SolidColorBrush(Color.FromRgb(0, 255, 0));
                     // flaga1 = 1 marks the link as open; sendvalue and rozlacz check it.
                     flaga1 = 1;
 
@@ -415,14 +426,14 @@ namespace TPS929120
 
         /// <summary>
         /// Clamps the current setting for channel 0 to 0–63; an empty box counts as 0. The text
-        /// must parse as Int16, or Convert throws. conf1–conf11 follow the same rule.
+        /// must parse as Int16, or the previous value stays. conf1–conf11 follow the same rule.
         /// </summary>
         private void conf0(object sender, TextChangedEventArgs e)
         {
             string value = iconf0.Text;
             if (value == "")
                 value = "0";
-            iconf[0] = (byte)Math.Min(Convert.ToInt16(value), (short)63);
+            iconf[0] = (byte)Math.Min(Int16.TryParse(value, out Int16 parsed) ? parsed : iconf[0], (short)63);
             // This check is still needed: a negative entry passes Math.Min and wraps in the byte
             // cast, so -1 becomes 255, and this line turns it into 63.
             if (iconf[0] > 63)
@@ -437,7 +448,7 @@ namespace TPS929120
             string value = iconf1.Text;
             if (value == "")
                 value = "0";
-            iconf[1] = (byte)Math.Min(Convert.ToInt16(value), (short)63);
+            iconf[1] = (byte)Math.Min(Int16.TryParse(value, out Int16 parsed) ? parsed : iconf[1], (short)63);
             if (iconf[1] > 63)
                 iconf[1] = 63;
             iconf1.Text = Convert.ToString(iconf[1]);
@@ -447,7 +458,7 @@ namespace TPS929120
             string value = iconf2.Text;
             if (value == "")
                 value = "0";
-            iconf[2] = (byte)Math.Min(Convert.ToInt16(value), (short)63);
+            iconf[2] = (byte)Math.Min(Int16.TryParse(value, out Int16 parsed) ? parsed : iconf[2], (short)63);
             if (iconf[2] > 63)
                 iconf[2] = 63;
             iconf2.Text = Convert.ToString(iconf[2]);
@@ -457,7 +468,7 @@ namespace TPS929120
             string value = iconf3.Text;
             if (value == "")
                 value = "0";
-            iconf[3] = (byte)Math.Min(Convert.ToInt16(value), (short)63);
+            iconf[3] = (byte)Math.Min(Int16.TryParse(value, out Int16 parsed) ? parsed : iconf[3], (short)63);
             if (iconf[3] > 63)
                 iconf[3] = 63;
             iconf3.Text = Convert.ToString(iconf[3]);
@@ -467,7 +478,7 @@ namespace TPS929120
             string value = iconf4.Text;
             if (value == "")
                 value = "0";
-            iconf[4] = (byte)Math.Min(Convert.ToInt16(value), (short)63);
+            iconf[4] = (byte)Math.Min(Int16.TryParse(value, out Int16 parsed) ? parsed : iconf[4], (short)63);
             if (iconf[4] > 63)
                 iconf[4] = 63;
             iconf4.Text = Convert.ToString(iconf[4]);
@@ -477,7 +488,7 @@ namespace TPS929120
             string value = iconf5.Text;
             if (value == "")
                 value = "0";
-            iconf[5] = (byte)Math.Min(Convert.ToInt16(value), (short)63);
+            iconf[5] = (byte)Math.Min(Int16.TryParse(value, out Int16 parsed) ? parsed : iconf[5], (short)63);
             if (iconf[5] > 63)
                 iconf[5] = 63;
             iconf5.Text = Convert.ToString(iconf[5]);
@@ -487,7 +498,7 @@ namespace TPS929120
             string value = iconf6.Text;
             if (value == "")
                 value = "0";
-            iconf[6] = (byte)Math.Min(Convert.ToInt16(value), (short)63);
+            iconf[6] = (byte)Math.Min(Int16.TryParse(value, out Int16 parsed) ? parsed : iconf[6], (short)63);
             if (iconf[6] > 63)
                 iconf[6] = 63;
             iconf6.Text = Convert.ToString(iconf[6]);
@@ -497,7 +508,7 @@ namespace TPS929120
             string value = iconf7.Text;
             if (value == "")
                 value = "0";
-            iconf[7] = (byte)Math.Min(Convert.ToInt16(value), (short)63);
+            iconf[7] = (byte)Math.Min(Int16.TryParse(value, out Int16 parsed) ? parsed : iconf[7], (short)63);
             if (iconf[7] > 63)
                 iconf[7] = 63;
             iconf7.Text = Convert.ToString(iconf[7]);
@@ -507,7 +518,7 @@ namespace TPS929120
             string value = iconf8.Text;
             if (value == "")
                 value = "0";
-            iconf[8] = (byte)Math.Min(Convert.ToInt16(value), (short)63);
+            iconf[8] = (byte)Math.Min(Int16.TryParse(value, out Int16 parsed) ? parsed : iconf[8], (short)63);
             if (iconf[8] > 63)
                 iconf[8] = 63;
             iconf8.Text = Convert.ToString(iconf[8]);
@@ -517,7 +528,7 @@ namespace TPS929120
             string value = iconf9.Text;
             if (value == "")
                 value = "0";
-            iconf[9] = (byte)Math.Min(Convert.ToInt16(value), (short)63);
+            iconf[9] = (byte)Math.Min(Int16.TryParse(value, out Int16 parsed) ? parsed : iconf[9], (short)63);
             if (iconf[9] > 63)
                 iconf[9] = 63;
             iconf9.Text = Convert.ToString(iconf[9]);
@@ -527,7 +538,7 @@ namespace TPS929120
             string value = iconf10.Text;
             if (value == "")
                 value = "0";
-            iconf[10] = (byte)Math.Min(Convert.ToInt16(value), (short)63);
+            iconf[10] = (byte)Math.Min(Int16.TryParse(value, out Int16 parsed) ? parsed : iconf[10], (short)63);
             if (iconf[10] > 63)
                 iconf[10] = 63;
             iconf10.Text = Convert.ToString(iconf[10]);
@@ -537,7 +548,7 @@ namespace TPS929120
             string value = iconf11.Text;
             if (value == "")
                 value = "0";
-            iconf[11] = (byte)Math.Min(Convert.ToInt16(value), (short)63);
+            iconf[11] = (byte)Math.Min(Int16.TryParse(value, out Int16 parsed) ? parsed : iconf[11], (short)63);
             if (iconf[11] > 63)
                 iconf[11] = 63;
             iconf11.Text = Convert.ToString(iconf[11]);
@@ -552,7 +563,7 @@ namespace TPS929120
             if (value == "")
                 value = "0";
 
-            int tempint = Convert.ToInt16(value);
+            int tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : pwmconf[0];
             if (tempint > 255)
                 tempint = 255;
             pwmconf[0] = (byte)tempint;
@@ -565,7 +576,7 @@ namespace TPS929120
             if (value == "")
                 value = "0";
 
-            int tempint = Convert.ToInt16(value);
+            int tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : pwmconf[1];
             if (tempint > 255)
                 tempint = 255;
             pwmconf[1] = (byte)tempint;
@@ -578,7 +589,7 @@ namespace TPS929120
             if (value == "")
                 value = "0";
 
-            int tempint = Convert.ToInt16(value);
+            int tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : pwmconf[2];
             if (tempint > 255)
                 tempint = 255;
             pwmconf[2] = (byte)tempint;
@@ -591,7 +602,7 @@ namespace TPS929120
             if (value == "")
                 value = "0";
 
-            int tempint = Convert.ToInt16(value);
+            int tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : pwmconf[3];
             if (tempint > 255)
                 tempint = 255;
             pwmconf[3] = (byte)tempint;
@@ -604,7 +615,7 @@ namespace TPS929120
             if (value == "")
                 value = "0";
 
-            int tempint = Convert.ToInt16(value);
+            int tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : pwmconf[4];
             if (tempint > 255)
                 tempint = 255;
             pwmconf[4] = (byte)tempint;
@@ -617,7 +628,7 @@ namespace TPS929120
             if (value == "")
                 value = "0";
 
-            int tempint = Convert.ToInt16(value);
+            int tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : pwmconf[5];
             if (tempint > 255)
                 tempint = 255;
             pwmconf[5] = (byte)tempint;
@@ -630,7 +641,7 @@ namespace TPS929120
             if (value == "")
                 value = "0";
 
-            int tempint = Convert.ToInt16(value);
+            int tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : pwmconf[6];
             if (tempint > 255)
                 tempint = 255;
             pwmconf[6] = (byte)tempint;
@@ -643,7 +654,7 @@ namespace TPS929120
             if (value == "")
                 value = "0";
 
-            int tempint = Convert.ToInt16(value);
+            int tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : pwmconf[7];
             if (tempint > 255)
                 tempint = 255;
             pwmconf[7] = (byte)tempint;
@@ -656,7 +667,7 @@ namespace TPS929120
             if (value == "")
                 value = "0";
 
-            int tempint = Convert.ToInt16(value);
+            int tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : pwmconf[8];
             if (tempint > 255)
                 tempint = 255;
             pwmconf[8] = (byte)tempint;
@@ -669,7 +680,7 @@ namespace TPS929120
             if (value == "")
                 value = "0";
 
-            int tempint = Convert.ToInt16(value);
+            int tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : pwmconf[9];
             if (tempint > 255)
                 tempint = 255;
             pwmconf[9] = (byte)tempint;
@@ -682,7 +693,7 @@ namespace TPS929120
             if (value == "")
                 value = "0";
 
-            int tempint = Convert.ToInt16(value);
+            int tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : pwmconf[10];
             if (tempint > 255)
                 tempint = 255;
             pwmconf[10] = (byte)tempint;
@@ -695,7 +706,7 @@ namespace TPS929120
             if (value == "")
                 value = "0";
 
-            int tempint = Convert.ToInt16(value);
+            int tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : pwmconf[11];
             if (tempint > 255)
                 tempint = 255;
             pwmconf[11] = (byte)tempint;
@@ -750,12 +761,17 @@ namespace TPS929120
             Reflect8(forcrc2, 2);
             temparray2[3] = CRCcalculator(forcrc2, 0xFF);
 
+            lock (receivetps2)
+            {
+                Array.Clear(receivetps2, 0, receivetps2.Length);
+                receivecount = 0;
+            }
             sendvalue(temparray2);
 
             
             // The reply must arrive within these 60 ms, through ReceivedHandler on the serial
-            // thread. receivetps2 is not cleared before the request, so bytes from an earlier
-            // reply stay there until something overwrites them.
+            // thread. receivetps2 was cleared before the request, so an earlier reply can't pass
+            // for this one; with no reply the check below fails.
             Thread.Sleep(60);
 
             // The check runs over the data byte and the reply's CRC byte, and only the first byte
@@ -1015,7 +1031,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepia[0];
                 if (tempint > 255)
                     tempint = 255;
                 eepia[0] = (byte)tempint;
@@ -1029,7 +1045,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepia[1];
                 if (tempint > 255)
                     tempint = 255;
                 eepia[1] = (byte)tempint;
@@ -1043,7 +1059,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepia[2];
                 if (tempint > 255)
                     tempint = 255;
                 eepia[2] = (byte)tempint;
@@ -1057,7 +1073,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepia[3];
                 if (tempint > 255)
                     tempint = 255;
                 eepia[3] = (byte)tempint;
@@ -1071,7 +1087,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepia[4];
                 if (tempint > 255)
                     tempint = 255;
                 eepia[4] = (byte)tempint;
@@ -1085,7 +1101,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepia[5];
                 if (tempint > 255)
                     tempint = 255;
                 eepia[5] = (byte)tempint;
@@ -1099,7 +1115,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepia[6];
                 if (tempint > 255)
                     tempint = 255;
                 eepia[6] = (byte)tempint;
@@ -1113,7 +1129,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepia[7];
                 if (tempint > 255)
                     tempint = 255;
                 eepia[7] = (byte)tempint;
@@ -1127,7 +1143,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepia[8];
                 if (tempint > 255)
                     tempint = 255;
                 eepia[8] = (byte)tempint;
@@ -1141,7 +1157,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepia[9];
                 if (tempint > 255)
                     tempint = 255;
                 eepia[9] = (byte)tempint;
@@ -1155,7 +1171,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepia[10];
                 if (tempint > 255)
                     tempint = 255;
                 eepia[10] = (byte)tempint;
@@ -1169,7 +1185,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepia[11];
                 if (tempint > 255)
                     tempint = 255;
                 eepia[11] = (byte)tempint;
@@ -1183,7 +1199,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eeppa[0];
                 if (tempint > 255)
                     tempint = 255;
                 eeppa[0] = (byte)tempint;
@@ -1197,7 +1213,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eeppa[1];
                 if (tempint > 255)
                     tempint = 255;
                 eeppa[1] = (byte)tempint;
@@ -1211,7 +1227,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eeppa[2];
                 if (tempint > 255)
                     tempint = 255;
                 eeppa[2] = (byte)tempint;
@@ -1225,7 +1241,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eeppa[3];
                 if (tempint > 255)
                     tempint = 255;
                 eeppa[3] = (byte)tempint;
@@ -1239,7 +1255,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eeppa[4];
                 if (tempint > 255)
                     tempint = 255;
                 eeppa[4] = (byte)tempint;
@@ -1253,7 +1269,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eeppa[5];
                 if (tempint > 255)
                     tempint = 255;
                 eeppa[5] = (byte)tempint;
@@ -1267,7 +1283,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eeppa[6];
                 if (tempint > 255)
                     tempint = 255;
                 eeppa[6] = (byte)tempint;
@@ -1281,7 +1297,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eeppa[7];
                 if (tempint > 255)
                     tempint = 255;
                 eeppa[7] = (byte)tempint;
@@ -1295,7 +1311,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eeppa[8];
                 if (tempint > 255)
                     tempint = 255;
                 eeppa[8] = (byte)tempint; 
@@ -1309,7 +1325,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eeppa[9];
                 if (tempint > 255)
                     tempint = 255;
                 eeppa[9] = (byte)tempint;
@@ -1323,7 +1339,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eeppa[10];
                 if (tempint > 255)
                     tempint = 255;
                 eeppa[10] = (byte)tempint;
@@ -1337,7 +1353,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eeppa[11];
                 if (tempint > 255)
                     tempint = 255;
                 eeppa[11] = (byte)tempint;
@@ -1351,7 +1367,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepma[0];
                 if (tempint > 255)
                     tempint = 255;
                 eepma[0] = (byte)tempint;
@@ -1365,7 +1381,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepma[1];
                 if (tempint > 255)
                     tempint = 255;
                 eepma[1] = (byte)tempint;
@@ -1379,7 +1395,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepma[2];
                 if (tempint > 255)
                     tempint = 255;
                 eepma[2] = (byte)tempint;
@@ -1393,7 +1409,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepma[3];
                 if (tempint > 255)
                     tempint = 255;
                 eepma[3] = (byte)tempint;
@@ -1407,7 +1423,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepma[4];
                 if (tempint > 255)
                     tempint = 255;
                 eepma[4] = (byte)tempint;
@@ -1421,7 +1437,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepma[5];
                 if (tempint > 255)
                     tempint = 255;
                 eepma[5] = (byte)tempint;
@@ -1435,7 +1451,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepma[6];
                 if (tempint > 255)
                     tempint = 255;
                 eepma[6] = (byte)tempint;
@@ -1449,7 +1465,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepma[7];
                 if (tempint > 255)
                     tempint = 255;
                 eepma[7] = (byte)tempint;
@@ -1463,7 +1479,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepma[8];
                 if (tempint > 255)
                     tempint = 255;
                 eepma[8] = (byte)tempint;
@@ -1477,7 +1493,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepma[9];
                 if (tempint > 255)
                     tempint = 255;
                 eepma[9] = (byte)tempint;
@@ -1491,7 +1507,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepma[10];
                 if (tempint > 255)
                     tempint = 255;
                 eepma[10] = (byte)tempint;
@@ -1505,7 +1521,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepma[11];
                 if (tempint > 255)
                     tempint = 255;
                 eepma[11] = (byte)tempint;
@@ -1520,7 +1536,7 @@ namespace TPS929120
                 value = "0";
             if (value != "-")
             {
-                Int16 tempint = Convert.ToInt16(value);
+                Int16 tempint = Int16.TryParse(value, out Int16 parsed) ? parsed : eepcrc;
                 if (tempint > 255)
                     tempint = 255;
                 eepcrc = (byte)tempint;
@@ -1673,13 +1689,14 @@ namespace TPS929120
         }
 
         /// <summary>
-        /// Runs on a serial-port worker thread, not the UI thread. Each event copies all pending
-        /// bytes to the start of receivetps2, so the buffer holds only the bytes of the most recent
-        /// event. More than 300 pending bytes would make Read throw.
+        /// Runs on a serial-port worker thread, not the UI thread. Each event appends all pending
+        /// bytes at receivecount, so a reply split over several events stays whole. More than 300
+        /// bytes since readdata's last reset would make Read throw.
         /// </summary>
         public void ReceivedHandler(object sender, SerialDataReceivedEventArgs e)
         {
-                _serialPort.Read(receivetps2, 0, _serialPort.BytesToRead);
+            lock (receivetps2)
+                receivecount += _serialPort.Read(receivetps2, receivecount, _serialPort.BytesToRead);
         }
     }
 }
