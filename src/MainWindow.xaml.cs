@@ -201,7 +201,7 @@ namespace TPS929120
         /// </summary>
         public void SetTimer()
         {
-            DispatcherTimer dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
+            DispatcherTimer dispatcherTimer = new DispatcherTimer();
             dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
             dispatcherTimer.Interval = new TimeSpan(0, 0, 1);
             dispatcherTimer.Start();
@@ -299,7 +299,7 @@ namespace TPS929120
                     _serialPort = new SerialPort();
                     _serialPort.PortName = nserial.Text;
                     _serialPort.BaudRate = Convert.ToInt32(sserial.Text);
-                    _serialPort.Parity = System.IO.Ports.Parity.None;
+                    _serialPort.Parity = Parity.None;
                     _serialPort.DataBits = 8;
                     // The handler is attached before Open so that no early bytes are missed.
                     _serialPort.DataReceived += new SerialDataReceivedEventHandler(ReceivedHandler);
@@ -355,7 +355,7 @@ namespace TPS929120
             // The low byte of the 12-bit mask goes to 0x50 and bits 8–11 go to 0x51. Example:
             // channels 0 and 9 checked give 0x201, so 0x50 gets 0x01 and 0x51 gets 0x02.
             datatosend(adres1, 0x50, (byte)enablechannel);
-            datatosend(adres1, 0x51, (byte)((uint)enablechannel >>8) );
+            datatosend(adres1, 0x51, (byte)(enablechannel >>8) );
            
         }
 
@@ -368,7 +368,7 @@ namespace TPS929120
         public byte CRCcalculator(byte[] bytes, byte initval)
         {
             byte crc = 0;
-            bytes[0] = (byte)((byte)bytes[0] ^ (byte)initval);
+            bytes[0] = (byte)(bytes[0] ^ initval);
             byte crcpoly = 0x31;//X8 +X5+ X4 + 1
             
             foreach (var currByte in bytes)
@@ -381,7 +381,7 @@ namespace TPS929120
                     // no final XOR and no bit reversal.
                     if ((crc & 0x80) != 0)
                     {
-                        crc = (byte)((byte)(crc << 1) ^ crcpoly);
+                        crc = (byte)((crc << 1) ^ crcpoly);
                     }
                     else crc = (byte)(crc << 1);
                 }
@@ -409,10 +409,10 @@ namespace TPS929120
                 {
                     if ((val[i] & (1 << j)) != 0)
                     {
-                        result |= (byte)((1 << (7 - j)));
+                        result |= (byte)(1 << (7 - j));
                     }
                 }
-                val[i] = (byte)result;
+                val[i] = result;
             }
         }
         /// <summary>
@@ -725,15 +725,15 @@ namespace TPS929120
         {
             temparray[0] = 0x55;
             temparray[1] = (byte)(adress_tps | 0x80);
-            temparray[2] = (byte)register;
+            temparray[2] = register;
             temparray[3] = value;
             forcrc[0] = (byte)(adress_tps | 0x80);
-            forcrc[1] = (byte)(register);
-            forcrc[2] = (byte)value;
+            forcrc[1] = register;
+            forcrc[2] = value;
             // The CRC is taken over the bit-reversed copy in forcrc. temparray keeps the bytes
             // unreversed, so the frame on the wire is not reversed.
             Reflect8(forcrc, 3);
-            temparray[4] = CRCcalculator(forcrc, (byte)(0xFF));
+            temparray[4] = CRCcalculator(forcrc, 0xFF);
             sendvalue(temparray);
             // Pauses 10 ms after every frame, whether or not anything was sent, and blocks the UI
             // thread for that time. The pauses add up: wyslijdane sends 27 frames, about 270 ms.
@@ -754,10 +754,10 @@ namespace TPS929120
 
             temparray2[0] = 0x55;
             temparray2[1] = (byte)(adress_tps | 0x00);
-            temparray2[2] = (byte)(register);
+            temparray2[2] = register;
             
             forcrc2[0] = (byte)(adress_tps | 0x00);
-            forcrc2[1] = (byte)(register);
+            forcrc2[1] = register;
             Reflect8(forcrc2, 2);
             temparray2[3] = CRCcalculator(forcrc2, 0xFF);
 
@@ -788,7 +788,7 @@ namespace TPS929120
                 state = receivetps2[0];
                
             }
-            return (byte)state;
+            return state;
         }
 
         /// <summary>
@@ -1683,9 +1683,9 @@ namespace TPS929120
         private void failclick(object sender, RoutedEventArgs e)
         {
             byte temp1 = readdata(adres1, 0x60);
-            temp1 = (byte)((byte)temp1 & ~((byte)0x04));
+            temp1 = (byte)(temp1 & ~0x04);
             datatosend(adres1, 0x61, 0x00);
-            datatosend(adres1, 0x60,(byte) ((byte)temp1 | (byte)32));
+            datatosend(adres1, 0x60,(byte)(temp1 | 32));
         }
 
         /// <summary>
