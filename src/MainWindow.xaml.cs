@@ -188,9 +188,6 @@ namespace TPS929120
                 Program.IsEnabled = false;
                 fail.IsEnabled = false;
                 normal.IsEnabled = false;
-                Program.IsEnabled = false;
-                normal.IsEnabled = false;
-                fail.IsEnabled = false;
                 enabdisabcells(false);
             }
         }
@@ -331,9 +328,6 @@ namespace TPS929120
                         sserial.IsEnabled = false;
                         tpsadr.IsEnabled = false;
 
-            fail.IsEnabled = true;
-            normal.IsEnabled = true;
-            
             fail.IsEnabled = true;
             normal.IsEnabled = true;
                     
