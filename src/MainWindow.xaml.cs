@@ -50,14 +50,14 @@ namespace TPS929120
             showiconf();
             showpwmconf();
             enabdisabcells(false);
-            if (flaga1 == 1)
+            if (linkopen == 1)
             {
-                flaga1 = 0;
+                linkopen = 0;
             }
             SetTimer();
             TIMEREK(); 
         }
-        byte flaga1 = 0;
+        byte linkopen = 0;
         byte flagatimerek = 0;
         string[] portytemp = { "0" };
 
@@ -173,10 +173,10 @@ namespace TPS929120
         /// </summary>
         private void rozlacz(object sender, RoutedEventArgs e)
         {
-            if (flaga1 == 1)
+            if (linkopen == 1)
             {
                 _serialPort.Close();  
-                flaga1 = 0;
+                linkopen = 0;
                 wska.Fill = new SolidColorBrush(Color.FromRgb(255, 0, 0));
                 polaczb.IsEnabled = true;
                 rozlaczb.IsEnabled = false;
@@ -290,7 +290,7 @@ namespace TPS929120
             }
             else
             {
-                if (flaga1 == 0)
+                if (linkopen == 0)
                 {
                     mojlabel.Visibility = Visibility.Hidden;
                     _serialPort = new SerialPort();
@@ -311,8 +311,8 @@ namespace TPS929120
                         return;
                     }
                     wska.Fill = new SolidColorBrush(Color.FromRgb(0, 255, 0));
-                    // flaga1 = 1 marks the link as open; sendvalue and rozlacz check it.
-                    flaga1 = 1;
+                    // linkopen = 1 marks the link as open; sendvalue and rozlacz check it.
+                    linkopen = 1;
 
                     polaczb.IsEnabled = false;
                     rozlaczb.IsEnabled = true;
@@ -320,7 +320,7 @@ namespace TPS929120
             // Reading is offered only at 115200 or 256000 baud.
             if ((sserial.Text == "115200") || (sserial.Text == "256000"))
             {         
-                                if (flaga1 == 1)
+                                if (linkopen == 1)
                                     odczyt.IsEnabled = true;
             }
                         // Port, speed and address are locked while connected.
@@ -414,7 +414,7 @@ namespace TPS929120
         /// </summary>
         public void sendvalue(byte[] tempvar)
         {
-            if (flaga1 != 0)
+            if (linkopen != 0)
                 _serialPort.Write(tempvar, 0, tempvar.Length);
         }
 
