@@ -59,7 +59,7 @@ namespace TPS929120
         }
         byte linkopen = 0;
         byte flagatimerek = 0;
-        string[] portytemp = { "0" };
+        string[] lastports = { "0" };
 
         byte[] temparray = new byte[5];
         byte[] forcrc = new byte[3];
@@ -96,7 +96,7 @@ namespace TPS929120
 
         /// <summary>
         /// Rebuilds the port list only when the set of names has changed, so the per-tick call does
-        /// not rebuild the combo box every second. portytemp starts as {"0"}, so the first call
+        /// not rebuild the combo box every second. lastports starts as {"0"}, so the first call
         /// fills the list: with no ports the lengths differ, and a single port not named "0"
         /// differs by name.
         /// </summary>
@@ -104,17 +104,17 @@ namespace TPS929120
         {
             string[] temp = SerialPort.GetPortNames();
 
-            if (temp.Length == portytemp.Length)
+            if (temp.Length == lastports.Length)
             {
                 // Except compares the lists as sets, so a change in order alone, or in duplicates
                 // alone, counts as no change.
-                var portysum = temp.Except(portytemp).ToArray();
-                if (portysum.Count() == 0)                   
+                var newports = temp.Except(lastports).ToArray();
+                if (newports.Count() == 0)                   
                     return;
                 else
                 {
-                    // The lengths match here, so the copy fits portytemp exactly.
-                    temp.CopyTo(portytemp, 0);
+                    // The lengths match here, so the copy fits lastports exactly.
+                    temp.CopyTo(lastports, 0);
                     nserial.Items.Clear();
                     for (int i = 0; i < temp.Length; i++)
                         nserial.Items.Add(temp[i]);
@@ -122,7 +122,7 @@ namespace TPS929120
             }
             else
             {
-                portytemp = temp;
+                lastports = temp;
                 nserial.Items.Clear();
                 for (int i = 0; i < temp.Length; i++)
                     nserial.Items.Add(temp[i]);
