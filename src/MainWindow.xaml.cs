@@ -61,8 +61,8 @@ namespace TPS929120
         byte flagatimerek = 0;
         string[] lastports = { "0" };
 
-        byte[] temparray = new byte[5];
-        byte[] forcrc = new byte[3];
+        byte[] writeframe = new byte[5];
+        byte[] writecrcin = new byte[3];
         /// <summary>
         /// Every channel defaults to current code 63 and PWM 255. These values are shown at startup
         /// and sent by Wyślij unless edited.
@@ -77,14 +77,13 @@ namespace TPS929120
         /// readdata clears it before each request and reads it on the UI thread. Both hold its lock
         /// while they change receivecount.
         /// </summary>
-        byte[] receivetps2 = new byte[300];
+        byte[] receivetps = new byte[300];
         int receivecount = 0;
 
-        byte[] temparray2 = new byte[4];
-        byte[] forcrc2 = new byte[2];
+        byte[] readframe = new byte[4];
+        byte[] readcrcin = new byte[2];
 
-        byte[] temparray3 = new byte[5];
-        byte[] forcrc3 = new byte[3];
+        byte[] replycrcin = new byte[3];
 
         byte[] eepia = new byte[12];
         byte[] eeppa = new byte[12];
@@ -712,23 +711,23 @@ namespace TPS929120
         /// <summary>
         /// Builds and sends one 5-byte write frame: 0x55, address with bit 7 set, register, value,
         /// CRC. The CRC covers only the three bytes after 0x55. Example: address 3 goes out as
-        /// 0x83. temparray and forcrc are shared fields, so calls must not overlap; every caller
-        /// shown runs on the UI thread.
+        /// 0x83. writeframe and writecrcin are shared fields, so calls must not overlap; every
+        /// caller shown runs on the UI thread.
         /// </summary>
         public void datatosend(byte adress_tps, byte register, byte value)
         {
-            temparray[0] = 0x55;
-            temparray[1] = (byte)(adress_tps | 0x80);
-            temparray[2] = register;
-            temparray[3] = value;
-            forcrc[0] = (byte)(adress_tps | 0x80);
-            forcrc[1] = register;
-            forcrc[2] = value;
-            // The CRC is taken over the bit-reversed copy in forcrc. temparray keeps the bytes
-            // unreversed, so the frame on the wire is not reversed.
-            Reflect8(forcrc, 3);
-            temparray[4] = CRCcalculator(forcrc, 0xFF);
-            sendvalue(temparray);
+            writeframe[0] = 0x55;
+            writeframe[1] = (byte)(adress_tps | 0x80);
+            writeframe[2] = register;
+            writeframe[3] = value;
+            writecrcin[0] = (byte)(adress_tps | 0x80);
+            writecrcin[1] = register;
+            writecrcin[2] = value;
+            // The CRC is taken over the bit-reversed copy in writecrcin. writeframe keeps the
+            // bytes unreversed, so the frame on the wire is not reversed.
+            Reflect8(writecrcin, 3);
+            writeframe[4] = CRCcalculator(writecrcin, 0xFF);
+            sendvalue(writeframe);
             // Pauses 10 ms after every frame, whether or not anything was sent, and blocks the UI
             // thread for that time. The pauses add up: wyslijdane sends 27 frames, about 270 ms.
             Thread.Sleep(10);
@@ -737,7 +736,7 @@ namespace TPS929120
 
         /// <summary>
         /// Sends a 4-byte read request (0x55, address with bit 7 clear, register, CRC), waits, then
-        /// checks whatever ReceivedHandler has placed at the start of receivetps2. Returns the
+        /// checks whatever ReceivedHandler has placed at the start of receivetps. Returns the
         /// first reply byte when the check passes and 0 otherwise, so a failed check looks the same
         /// as a register that holds 0.
         /// </summary>
@@ -746,40 +745,40 @@ namespace TPS929120
             byte state = 0;
             byte crc = 0;
 
-            temparray2[0] = 0x55;
-            temparray2[1] = (byte)(adress_tps | 0x00);
-            temparray2[2] = register;
+            readframe[0] = 0x55;
+            readframe[1] = (byte)(adress_tps | 0x00);
+            readframe[2] = register;
             
-            forcrc2[0] = (byte)(adress_tps | 0x00);
-            forcrc2[1] = register;
-            Reflect8(forcrc2, 2);
-            temparray2[3] = CRCcalculator(forcrc2, 0xFF);
+            readcrcin[0] = (byte)(adress_tps | 0x00);
+            readcrcin[1] = register;
+            Reflect8(readcrcin, 2);
+            readframe[3] = CRCcalculator(readcrcin, 0xFF);
 
-            lock (receivetps2)
+            lock (receivetps)
             {
-                Array.Clear(receivetps2, 0, receivetps2.Length);
+                Array.Clear(receivetps, 0, receivetps.Length);
                 receivecount = 0;
             }
-            sendvalue(temparray2);
+            sendvalue(readframe);
 
             
             // The reply must arrive within these 60 ms, through ReceivedHandler on the serial
-            // thread. receivetps2 was cleared before the request, so an earlier reply can't pass
+            // thread. receivetps was cleared before the request, so an earlier reply can't pass
             // for this one; with no reply the check below fails.
             Thread.Sleep(60);
 
             // The check runs over the data byte and the reply's CRC byte, and only the first byte
-            // is bit-reversed. forcrc3[2] is never written and stays 0, so it enters the CRC as a
-            // trailing zero byte.
-            forcrc3[0] = receivetps2[0];
-            forcrc3[1] = receivetps2[1];
-            Reflect8(forcrc3, 1);
-            crc = CRCcalculator(forcrc3, 255);
+            // is bit-reversed. replycrcin[2] is never written and stays 0, so it enters the CRC as
+            // a trailing zero byte.
+            replycrcin[0] = receivetps[0];
+            replycrcin[1] = receivetps[1];
+            Reflect8(replycrcin, 1);
+            crc = CRCcalculator(replycrcin, 255);
 
             // A zero remainder is taken as a valid reply.
             if (crc == 0)
             {
-                state = receivetps2[0];
+                state = receivetps[0];
                
             }
             return state;
@@ -1689,8 +1688,8 @@ namespace TPS929120
         /// </summary>
         public void ReceivedHandler(object sender, SerialDataReceivedEventArgs e)
         {
-            lock (receivetps2)
-                receivecount += _serialPort.Read(receivetps2, receivecount, _serialPort.BytesToRead);
+            lock (receivetps)
+                receivecount += _serialPort.Read(receivetps, receivecount, _serialPort.BytesToRead);
         }
     }
 }
